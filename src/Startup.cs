@@ -265,7 +265,9 @@ namespace PSCreateDefaultProfile
             }
             var attributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false);
             var guidValue = ((GuidAttribute)attributes.First()).Value;
-            // Any exception below ends the run without a message.
+            // Any exception below ends the run without a message, and removes a Default folder
+            // that this run created, so the next run builds the profile again.
+            string created_path = null;
             try
             {
                 PREDATOR_MODULE Module_flag = PREDATOR_MODULE.Other;
@@ -319,8 +321,9 @@ namespace PSCreateDefaultProfile
                         }
                     }
                     // The folder is created before the profile files. If a later step throws, the
-                    // folder stays and the check above skips this work on later runs.
+                    // catch below removes it again.
                     Directory.CreateDirectory(main_path + Default_content_name);
+                    created_path = main_path + Default_content_name;
                     Directory.CreateDirectory(main_path + Default_content_name + "\\MacroKeyPool");
                     // Writes the Main.xml skeleton that the load below expects. If it was not
                     // written, the load throws.
@@ -351,6 +354,10 @@ namespace PSCreateDefaultProfile
             }
             catch (Exception e)
             {
+                if (created_path != null)
+                {
+                    Directory.Delete(created_path, true);
+                }
                 return;
             }
         }
