@@ -114,12 +114,12 @@ namespace PSCreateDefaultProfile
                         // A "Lang" value stored in the registry overrides the system language. An
                         // unknown value throws here and also falls back to English.
                         var valueGet = key2.GetValue("Lang");
+                        key2.Close();
                         if (valueGet != null)
                         {
                             systemInfoLang = valueGet.ToString();
                             langRd = Application.LoadComponent(new Uri("/PSCreateDefaultProfile;component/Lang/" + systemInfoLang + ".xaml", UriKind.Relative)) as ResourceDictionary;
                         }
-                        key2.Close();
                     }
                 }
                 catch {
@@ -337,7 +337,7 @@ namespace PSCreateDefaultProfile
                 // for about 40 seconds before giving up.
                 for (int i = 0; i < 20; i++)
                 {
-                    ServiceController service = new ServiceController();
+                    using (ServiceController service = new ServiceController())
                     try
                     {
                         //設定要控制的 Service

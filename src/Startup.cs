@@ -149,6 +149,7 @@ namespace PSCreateDefaultProfile
                             String a = ConvertSidToStringSid(ref item.Sid);
                             if (a.EndsWith("-514") && a.StartsWith("S-1-5-21"))
                             {
+                                Marshal.FreeHGlobal(thisGroup);
                                 return true;
                             }
                             else
@@ -159,6 +160,7 @@ namespace PSCreateDefaultProfile
                             }
                         }
                     }
+                    Marshal.FreeHGlobal(thisGroup);
                 }
                 return false;
             }
@@ -217,13 +219,13 @@ namespace PSCreateDefaultProfile
                 if (RK != null)
                 {
                     var LangValue = RK.GetValue("Lang");
+                    RK.Close();
                     if (LangValue != null)
                     {
                         lang = LangValue.ToString();
                         string resourceLocater = "/PSCreateDefaultProfile;component/Lang/" + lang + ".xaml";
                         langRd = Application.LoadComponent(new System.Uri(resourceLocater, UriKind.Relative)) as ResourceDictionary;
                     }
-                    RK.Close();
                 }
             }
             catch
@@ -290,9 +292,8 @@ namespace PSCreateDefaultProfile
                             for (int i = 0; i < module_name_list.Length; i++)
                             {
                                 // Count gives how many ModelNameN keys the section has. A missing
-                                // or non-numeric Count throws here, before any folder is created,
-                                // and the outer catch ends the run.
-                                module_num = Convert.ToInt32(IniReadValue(module_name_list[i], "Count", ProgramData_path + "\\PredatorSense.ini"));
+                                // or non-numeric Count gives 0, so the section matches nothing.
+                                int.TryParse(IniReadValue(module_name_list[i], "Count", ProgramData_path + "\\PredatorSense.ini"), out module_num);
                                 for (int j = 1; j <= module_num; j++)
                                 {
                                     string model_name_tem = IniReadValue(module_name_list[i], "ModelName" + j, ProgramData_path + "\\PredatorSense.ini");
