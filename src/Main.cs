@@ -197,7 +197,7 @@ namespace PSCreateDefaultProfile
             string defaultBrightnessValueString = "5";
             string defaultEnable = "1";
 
-            IniFile md = new IniFile(NitroSense_HW_support_path_ini);
+            IniFile hwSupportIni = new IniFile(NitroSense_HW_support_path_ini);
 
             XmlDocument xmlDocumentDestination = new XmlDocument();
             // The declaration is created but never appended, so the saved file has no declaration
@@ -255,7 +255,7 @@ namespace PSCreateDefaultProfile
                 LightingEffectsCurrentTag.SetAttribute("status", defaultEnable);
                 // A missing file or key gives an empty colour string, because the read's default
                 // is empty.
-                LightingEffectsCurrentTag.SetAttribute("color", md.Read("ZoneDefaultColor", "Zone" + (iLightingEffectsTag + 1)));
+                LightingEffectsCurrentTag.SetAttribute("color", hwSupportIni.Read("ZoneDefaultColor", "Zone" + (iLightingEffectsTag + 1)));
                 LightingEffectsA.AppendChild(LightingEffectsCurrentTag);
             }
 

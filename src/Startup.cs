@@ -34,7 +34,7 @@ namespace PSCreateDefaultProfile
         /// Placeholder only. Main replaces it with the localized MUI_Group text before any group
         /// name is written.
         /// </summary>
-        private static string Group_contennt_name = "Group";
+        private static string Group_content_name = "Group";
         /// <summary>
         /// Folder holding PredatorSense.ini, which lists model names per module section.
         /// </summary>
@@ -146,8 +146,8 @@ namespace PSCreateDefaultProfile
                             SID_AND_ATTRIBUTES item = (SID_AND_ATTRIBUTES)Marshal.PtrToStructure(pItem, typeof(SID_AND_ATTRIBUTES));
                             // A SID that cannot be converted yields an empty string, which fails
                             // both tests below and is skipped.
-                            String a = ConvertSidToStringSid(ref item.Sid);
-                            if (a.EndsWith("-514") && a.StartsWith("S-1-5-21"))
+                            String strSid = ConvertSidToStringSid(ref item.Sid);
+                            if (strSid.EndsWith("-514") && strSid.StartsWith("S-1-5-21"))
                             {
                                 Marshal.FreeHGlobal(thisGroup);
                                 return true;
@@ -239,7 +239,7 @@ namespace PSCreateDefaultProfile
 
             // Must run before newMainXML, which builds group names like "Group1" from this
             // localized value.
-            Group_contennt_name = langRd["MUI_Group"].ToString();
+            Group_content_name = langRd["MUI_Group"].ToString();
             // Guests get a localized notice and no profile is created.
             if (IsGuest() == true || IsDomainGuest == true)
             {
@@ -383,9 +383,9 @@ namespace PSCreateDefaultProfile
                     root.SetAttribute("name", filename);
                     save_doc.AppendChild(root);
                     XmlElement element_red = save_doc.CreateElement("red"); 
-                    element_red.SetAttribute("name", Group_contennt_name + "1");
+                    element_red.SetAttribute("name", Group_content_name + "1");
                     // Registry group names track the XML name attributes, e.g. Group1 in both.
-                    Registry.SetStringLM(@"SOFTWARE\OEM\PredatorSense\group1", "groupName", Group_contennt_name + "1");
+                    Registry.SetStringLM(@"SOFTWARE\OEM\PredatorSense\group1", "groupName", Group_content_name + "1");
                     root.AppendChild(element_red);
                     for (int i = 1; i <= 5; i++)
                     {
@@ -400,8 +400,8 @@ namespace PSCreateDefaultProfile
                     }
 
                     XmlElement element_purple = save_doc.CreateElement("purple");
-                    element_purple.SetAttribute("name", Group_contennt_name + "2");
-                    Registry.SetStringLM(@"SOFTWARE\OEM\PredatorSense\group2", "groupName", Group_contennt_name + "2");
+                    element_purple.SetAttribute("name", Group_content_name + "2");
+                    Registry.SetStringLM(@"SOFTWARE\OEM\PredatorSense\group2", "groupName", Group_content_name + "2");
                     root.AppendChild(element_purple);
                     for (int i = 1; i <= 5; i++)
                     {
@@ -413,8 +413,8 @@ namespace PSCreateDefaultProfile
                         element_purple.AppendChild(sub_key);
                     }
                     XmlElement element_org = save_doc.CreateElement("orange");
-                    element_org.SetAttribute("name", Group_contennt_name + "3");
-                    Registry.SetStringLM(@"SOFTWARE\OEM\PredatorSense\group3", "groupName", Group_contennt_name + "3");
+                    element_org.SetAttribute("name", Group_content_name + "3");
+                    Registry.SetStringLM(@"SOFTWARE\OEM\PredatorSense\group3", "groupName", Group_content_name + "3");
                     root.AppendChild(element_org);
                     for (int i = 1; i <= 5; i++)
                     {
@@ -456,7 +456,7 @@ namespace PSCreateDefaultProfile
         /// Macro that presses two keys with a "200" delay entry between every step and releases
         /// them in reverse order. It is saved as "Cortana Search.xml".
         /// </summary>
-        public static void newMacro_Cortona_Search(string save_path)
+        public static void newMacro_Cortana_Search(string save_path)
         {
             XmlDocument save_doc = new XmlDocument();
             save_doc.CreateXmlDeclaration("1.0", "UTF-8", "yes");
