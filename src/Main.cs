@@ -63,7 +63,7 @@ namespace PSCreateDefaultProfile
             // terminating null.
             StringBuilder temp = new StringBuilder(255);
             // The return count is not used. A missing key yields the empty default.
-            int i = GetPrivateProfileStringW(section, key, "", temp, 255, filePath);
+            GetPrivateProfileStringW(section, key, "", temp, 255, filePath);
             return temp.ToString();
         }
 

@@ -127,13 +127,12 @@ namespace PSCreateDefaultProfile
                 using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
                 {
                     uint dwLength = 0;
-                    bool bResult = false;
                     // This call passes no buffer and is expected to fail. It only reports the byte
                     // count needed, in dwLength.
-                    bResult = GetTokenInformation(identity.Token, TOKEN_INFORMATION_CLASS.TokenGroups, IntPtr.Zero, dwLength, out dwLength);
+                    GetTokenInformation(identity.Token, TOKEN_INFORMATION_CLASS.TokenGroups, IntPtr.Zero, dwLength, out dwLength);
                     IntPtr thisGroup = Marshal.AllocHGlobal((int)dwLength);
                     // This call fills the buffer; if it fails, the property reports false.
-                    bResult = GetTokenInformation(identity.Token, TOKEN_INFORMATION_CLASS.TokenGroups, thisGroup, dwLength, out dwLength);
+                    bool bResult = GetTokenInformation(identity.Token, TOKEN_INFORMATION_CLASS.TokenGroups, thisGroup, dwLength, out dwLength);
                     if (bResult)
                     {
                         // The first 32 bits of the buffer hold GroupCount.
@@ -172,11 +171,9 @@ namespace PSCreateDefaultProfile
         /// </summary>
         private static string ConvertSidToStringSid(ref IntPtr Sid)
         {
-            bool ret = false;
             String strSid = "";
             IntPtr ptrSid = IntPtr.Zero;
-            ret = externConvertSidToStringSid(Sid, ref ptrSid);
-            if (ret == true)
+            if (externConvertSidToStringSid(Sid, ref ptrSid))
             {
                 strSid = Marshal.PtrToStringAnsi(ptrSid);
             }
@@ -206,7 +203,6 @@ namespace PSCreateDefaultProfile
         [System.STAThread]
         public static void Main(string[] args)
         {
-            string _language_flag = string.Empty;
             string lang = "en";
             try
             {
@@ -353,7 +349,7 @@ namespace PSCreateDefaultProfile
                     setRegeditKey(main_path);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 if (created_path != null)
                 {
@@ -373,9 +369,7 @@ namespace PSCreateDefaultProfile
         {
             try
             {
-                string save_path = path;
-
-                if (!File.Exists(save_path))
+                if (!File.Exists(path))
                 {
                     XmlDocument save_doc = new XmlDocument();
                     save_doc.CreateXmlDeclaration("1.0", "UTF-8", "yes");
@@ -440,14 +434,14 @@ namespace PSCreateDefaultProfile
                     LightColor.SetAttribute("current_color3", "#00FF00");
                     LightColor.SetAttribute("current_color4", "#FFFFFF");
                     root.AppendChild(LightColor);
-                    save_doc.Save(save_path + "\\Main.xml");
+                    save_doc.Save(path + "\\Main.xml");
                 }
                 else
                 {
                     return;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -573,7 +567,7 @@ namespace PSCreateDefaultProfile
                 element_key.AppendChild(element_keyvalue);
                 save_doc.Save(save_path + "\\Win + D.xml");
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -642,7 +636,7 @@ namespace PSCreateDefaultProfile
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
