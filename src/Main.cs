@@ -108,7 +108,7 @@ namespace PSCreateDefaultProfile
                     langRd = Application.LoadComponent(new Uri("/PSCreateDefaultProfile;component/Lang/" + System.Globalization.CultureInfo.CurrentUICulture.Parent.Name + ".xaml", UriKind.Relative)) as ResourceDictionary;
                     systemInfoLang = System.Globalization.CultureInfo.CurrentUICulture.Parent.Name;
 
-                    RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OEM\NitroSense", false);
+                    RegistryKey key2 = Registry.LocalMachine.OpenSubKey(gAPP_REG, false);
                     if (key2 != null)
                     {
                         // A "Lang" value stored in the registry overrides the system language. An
